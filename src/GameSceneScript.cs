@@ -166,12 +166,12 @@ public class GameSceneScript : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Central dispatch on the board's stage; HandSetup and UpTurn apply their move directly, while
+	/// Central dispatch on the board's stage; Deal and UpTurn apply their move directly, while
 	/// Draw and Meld wait on the computer or the player.
 	/// </summary>
 	private void ApplyCurrentStage()
 	{
-		if (board.Stage == GameStage.HandSetup)
+		if (board.Stage == GameStage.Deal)
 		{
 			// Dealing changes the stage, so the deal animation's completion event moves on to the
 			// next stage.
@@ -261,7 +261,7 @@ public class GameSceneScript : MonoBehaviour
 			newScript.DialogDone += () =>
 			{
 				DestroyObject(newHandSummaryDialog.gameObject);
-				// Running the stage after the summary is closed picks up the HandSetup of the next
+				// Running the stage after the summary is closed picks up the Deal of the next
 				// hand.
 				ApplyCurrentStage();
 			};

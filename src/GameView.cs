@@ -212,8 +212,8 @@ public class GameView : MonoBehaviour {
         UpdateDeadwood();
         UpdateMeldScores();
 
-        // In the ShowHand stage, only scores are refreshed and no cards are rebuilt.
-        if (board.Stage != GameStage.ShowHand) {
+        // In the Deal stage, only scores are refreshed and no cards are rebuilt.
+        if (board.Stage != GameStage.Deal) {
             LoadPlayerHands();
             LoadMeldTables();
             LoadTableCards();
@@ -236,7 +236,7 @@ public class GameView : MonoBehaviour {
                 controller.transform.SetParent (transform, false);
                 controller.transform.localPosition = loadOrigin;
 
-                if (playerType == PlayerType.Human) {
+                if (playerType == PlayerType.User) {
                     controller.RevealCard ();
                 } else {
                     controller.HideCard ();

@@ -173,7 +173,7 @@ public class MeldTableView : MonoBehaviour
 
     /// <summary>
     /// Cards fly to the meld's position in the parent's space, then after a fixed 0.4 second wait
-    /// they are reparented. With Chilled (0.8 s) the move is still running when AddCards stops it.
+    /// they are reparented. With Leisurely (0.8 s) the move is still running when AddCards stops it.
     /// </summary>
     private IEnumerator AppendCardsToMeld(MeldView meld, List<CardController> cards, bool animated)
     {
@@ -183,7 +183,7 @@ public class MeldTableView : MonoBehaviour
 			location.y += transform.localPosition.y;
 			var speed = SettingsAccessLayer.GetSpeed();
 			float duration = 0.5f;
-			if (speed == GameSpeed.Chilled) {
+			if (speed == GameSpeed.Leisurely) {
 				duration = 0.8f;
 			}
 			else if (speed == GameSpeed.Zippy) {

@@ -96,6 +96,7 @@ public class StorageManager: MonoBehaviour {
 			// sessions are replaced outright, and statistics are merged by larger value.
 			NotificationManager.AddObserver ("ParseUpdatedNotification", delegate (Notification obj) {
 				// parse game update
+				currentState = State.Ready;
 				pendingEvents.Clear();
 				AppEventsUpdated ();
 				
@@ -250,8 +251,8 @@ public class StorageManager: MonoBehaviour {
 			PlayerPrefs.SetString("pendingEvents", json);
 
 			// Uploads are batched: publishing starts only once 10 or more events are queued, the
-			// player is logged in, and no upload is already running. Nothing here sets the state
-			// back to Ready.
+			// player is logged in, and no upload is already running. The server's update sets the
+			// state back to Ready.
 			if (pendingEvents.Count >= 10 && ParseManager.IsLoggedIn () && currentState == State.Ready) {
 				currentState = State.Uploading;
 				ParseManager.PublishPendingEvents();

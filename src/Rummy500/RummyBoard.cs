@@ -395,6 +395,7 @@ namespace Rummy500
 
 			UpturnMove move = new UpturnMove (card);
 			discardPile.AppendCard (card);
+			this.knownCards.ApplyMove (move);
 
 			if (dealer == PlayerId.One) {
 				currentPlayer = PlayerId.Two;
