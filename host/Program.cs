@@ -103,20 +103,11 @@ public static class Program
 	}
 
 	/// <summary>
-	/// A face-up card by its short name (the top one when two show the same), the deck's top
-	/// card, or another object by name; its screen point is one that no later sibling covers.
+	/// A screen point of the card or object that no later sibling covers.
 	/// </summary>
 	static Vector2? Point(string name)
 	{
-		Transform target;
-		if (name == "deck") {
-			CardFanController deck = Visible().Select(go => go.GetComponent<CardFanController>()).FirstOrDefault(f => f != null && f.name == "Deck");
-			target = deck == null || deck.LastCard() == null ? null : deck.LastCard().transform;
-		} else {
-			target = Visible().Select(go => go.GetComponent<CardController>())
-				.LastOrDefault(c => c != null && c.Card.CurrentState == CardState.FaceUp && c.Card.ToShortString() == name)?.transform;
-			target = target ?? Visible().LastOrDefault(go => go.name == name && go.GetComponent<CardController>() == null)?.transform;
-		}
+		Transform target = Find(name);
 		if (target == null) {
 			return null;
 		}
@@ -130,6 +121,24 @@ public static class Program
 			}
 		}
 		return null;
+	}
+
+	/// <summary>
+	/// A face-up card by its short name (the top one when two show the same), the deck's top
+	/// card, or another object by name.
+	/// </summary>
+	static Transform Find(string name)
+	{
+		Transform target;
+		if (name == "deck") {
+			CardFanController deck = Visible().Select(go => go.GetComponent<CardFanController>()).FirstOrDefault(f => f != null && f.name == "Deck");
+			target = deck == null || deck.LastCard() == null ? null : deck.LastCard().transform;
+		} else {
+			target = Visible().Select(go => go.GetComponent<CardController>())
+				.LastOrDefault(c => c != null && c.Card.CurrentState == CardState.FaceUp && c.Card.ToShortString() == name)?.transform;
+			target = target ?? Visible().LastOrDefault(go => go.name == name && go.GetComponent<CardController>() == null)?.transform;
+		}
+		return target;
 	}
 
 	static PointerEventData Pointer(Vector2 position)
@@ -152,7 +161,8 @@ public static class Program
 	{
 		GameView view = View();
 		Vector2? from = Point(card);
-		Vector2? to = Point(targetName);
+		Transform target = Find(targetName);
+		Vector2? to = target == null ? (Vector2?)null : (Vector2)target.position - new Vector2(1, 0);
 		if (view == null || from == null || to == null) {
 			return "cannot drag " + card + " to " + targetName;
 		}

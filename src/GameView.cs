@@ -1463,7 +1463,7 @@ public class GameView : MonoBehaviour {
                 {
                     CardController c = playerHands [(int)board.CurrentPlayer].cards [toIndex - 1];
                     int currentIndex = board.PlayerHands [(int)board.CurrentPlayer].IndexOfCard (c.Card);
-                    board.MoveCardToIndex (board.CurrentPlayer, dragCard.Card, currentIndex + 1);
+                    board.MoveCardToIndex (board.CurrentPlayer, dragCard.Card, currentIndex + (board.PlayerHands [(int)board.CurrentPlayer].IndexOfCard (dragCard.Card) < currentIndex ? 0 : 1));
                 }
 
                 meldFan.RearrangeCards (true);
@@ -1485,7 +1485,7 @@ public class GameView : MonoBehaviour {
                 {
                     CardController c = playerHands [(int)board.CurrentPlayer].cards [toIndex - 1];
                     int currentIndex = board.PlayerHands [(int)board.CurrentPlayer].IndexOfCard (c.Card);
-                    board.MoveCardToIndex (board.CurrentPlayer, dragCard.Card, currentIndex + 1);
+                    board.MoveCardToIndex (board.CurrentPlayer, dragCard.Card, currentIndex + (board.PlayerHands [(int)board.CurrentPlayer].IndexOfCard (dragCard.Card) < currentIndex ? 0 : 1));
                 }
             }
         } else if (layoffMeld != null && !meldTableOverlapSignificant) {
