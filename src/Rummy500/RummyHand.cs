@@ -398,7 +398,7 @@ namespace Rummy500 {
 					}
 					
 					// Two joker rank meld?
-					if (ranks[rank] >= 1  &&  jokers.Count >= 2  &&  meld.Count <= 2) {
+					if (ranks[rank] >= 2  &&  jokers.Count >= 2  &&  meld.Count <= 2) {
 						RummyMeld jokerMeld = new RummyMeld(meld);
 						
 						jokerMeld.AppendCard(jokers[0].Copy());
