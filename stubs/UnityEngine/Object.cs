@@ -105,7 +105,7 @@ namespace UnityEngine
 				var list = new List<FieldInfo>();
 				for (Type t = type; t != null && t != typeof(Component) && t != typeof(object); t = t.BaseType) {
 					foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-						if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly && !f.IsNotSerialized
+						if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly
 							&& !typeof(Delegate).IsAssignableFrom(f.FieldType)) {
 							list.Add(f);
 						}
@@ -165,7 +165,7 @@ namespace UnityEngine
 			if (type.IsValueType) {
 				return true;
 			}
-			if (type.IsSerializable) {
+			if (type.IsDefined(typeof(SerializableAttribute), false)) {
 				copy = Activator.CreateInstance(type, true);
 				CopyFields(value, copy, map);
 				return true;
