@@ -275,6 +275,7 @@ public class FacebookManager : MonoBehaviour
                     LoginToFacebook(scope, handler);
                 } else {
                     Debug.LogError("Facebook Login Error: "+result.Error);
+                    SetCurrentState(State.Initialized);
                     handler(result.Error);
                 }
             });

@@ -146,7 +146,6 @@ public class PlayerManager : MonoBehaviour
 	
 	void _Initialize(Action handler) 
 	{
-		currentState = State.Started;
 		type = AccountType.None;
 		if (PlayerPrefs.HasKey("Player.AccountType")) 
 		{
@@ -156,10 +155,13 @@ public class PlayerManager : MonoBehaviour
 		if (type != AccountType.None) 
 		{
 			// A Facebook account without an active session stays Loading until the sign-in
-			// notification sets SignedIn.
+			// notification sets SignedIn, or Offline once its sign-in has failed.
 			if  (type == AccountType.Facebook && !FacebookManager.IsFacebookEnabled()) 
 			{
-				currentState = State.Loading;
+				if (currentState != State.Offline)
+				{
+					currentState = State.Loading;
+				}
 			} else 
 			{
 				currentState = State.SignedIn;
@@ -182,8 +184,20 @@ public class PlayerManager : MonoBehaviour
 		
 		if (handler != null) 
 		{
-			handler();
+			StartCoroutine(WhenLoaded(handler));
 		}
+	}
+
+	/// <summary>
+	/// The handler runs once a sign-in under way has finished, signed in or offline.
+	/// </summary>
+	IEnumerator WhenLoaded(Action handler)
+	{
+		while (currentState == State.Loading)
+		{
+			yield return null;
+		}
+		handler();
 	}
 	
 	IEnumerator RetryFacebookConnection() 

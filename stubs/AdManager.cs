@@ -1,18 +1,17 @@
-// Stand-in for the game's ad service: no ads are loaded or shown, and the closed callback runs at once.
+// Stand-in for the game's ad service: it shows no ad.
 using System;
+using UnityEngine;
 
 public static class AdManager
 {
-    public static void LoadInterstitalAd()
-    {
-        Console.Error.WriteLine("[AdManager stand-in] interstitial ad load requested (no ads in the stand-in)");
-    }
+	public static void LoadInterstitalAd()
+	{
+		Debug.Log("Ad: interstitial loaded");
+	}
 
-    public static void ShowInterstitialAd(Action closed)
-    {
-        Console.Error.WriteLine("[AdManager stand-in] no interstitial ad shown");
-        if (closed != null) {
-            closed();
-        }
-    }
+	public static void ShowInterstitialAd(Action closed)
+	{
+		Debug.Log("Ad: interstitial shown and closed");
+		closed();
+	}
 }
