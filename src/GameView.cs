@@ -1171,6 +1171,9 @@ public class GameView : MonoBehaviour {
                             dragCard = null;
                         }
                     }
+                    if (dragCard == null) {
+                        dragCard = playerHands[(int) board.CurrentPlayer].ControllerForLocation(location);
+                    }
                 } else if (mode == GameViewMode.Meld) {
                     dragCard = playerHands[(int) board.CurrentPlayer].ControllerForLocation(location);
 

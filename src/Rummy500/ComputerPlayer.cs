@@ -235,6 +235,9 @@ namespace Rummy500
 					if (forBoard.MeldCard == null && difficulty == Rummy500.Difficulty.Easy) {
 						score = CheckEasyMeldMiss(forBoard, move, score);
 					}
+					else if (forBoard.MeldCard == null && difficulty == Rummy500.Difficulty.Medium) {
+						score = CheckMediumMeldMiss(forBoard, move, score);
+					}
 
 					if (moves.Count == 0 || bestScore < score) {
 						moves.Clear();

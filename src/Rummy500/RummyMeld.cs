@@ -432,7 +432,7 @@ namespace Rummy500
     
     /// <summary>
     /// Wild cards are reverted before the list is emptied so that they leave the meld as their
-    /// plain selves.
+    /// plain selves, and no joker is kept in the maps or the unmapped pool.
     /// </summary>
     public override void RemoveAllCards()
     {
@@ -441,6 +441,8 @@ namespace Rummy500
         if(card.Type == CardType.Wild)
           card.RevertWildTransform();
       }
+      wildMaps.Clear();
+      unmappedJokers.RemoveAllCards();
       
       type = MeldType.Unknown;      
       rank = 0;
@@ -451,10 +453,10 @@ namespace Rummy500
     public override void RemoveCard(PlayingCard card)
     {
       base.RemoveCard(card);
+      ClearWildCardMaps();
       if(unmappedJokers.ContainsCard(card))
         unmappedJokers.RemoveCard(card);
       
-      ClearWildCardMaps();
       RefreshMeldType();
       RefreshWildCardMaps(null);
     }

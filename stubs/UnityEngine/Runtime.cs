@@ -185,7 +185,8 @@ namespace UnityEngine
 	/// Keeps its bools. The host gives it the animation events the real clips carry: "when bool B
 	/// turns true, after S seconds send message M to the object's scripts" and "S seconds after
 	/// start, send M". A message once sent drops the other pending events for it, as the state
-	/// machine reaches that state once.
+	/// machine reaches that state once. The host waits for a bool's events, not for a clip that
+	/// plays by itself, so the player sees what such a clip shows until it ends.
 	/// </summary>
 	public class Animator : Behaviour
 	{
@@ -226,7 +227,7 @@ namespace UnityEngine
 			foreach (var e in events.Where(e => e.boolName == boolName)) {
 				scheduled.Add(new KeyValuePair<float, string>(Engine.Now + e.delay, e.message));
 			}
-			if (scheduled.Count > 0 && !Engine.busy.Contains(this)) {
+			if (boolName != null && scheduled.Count > 0 && !Engine.busy.Contains(this)) {
 				Engine.busy.Add(this);
 			}
 		}
