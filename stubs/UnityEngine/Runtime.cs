@@ -19,7 +19,6 @@ namespace UnityEngine
 	public static class Time
 	{
 		public static float deltaTime { get { return Engine.FrameTime; } }
-		public static float time { get { return Engine.Now; } }
 	}
 
 	public enum KeyCode { None, Escape }

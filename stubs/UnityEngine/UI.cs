@@ -67,11 +67,6 @@ namespace UnityEngine.UI
 
 		public RectTransform rectTransform { get { return (RectTransform)transform; } }
 
-		/// <summary>
-		/// The vertices of the last rebuild.
-		/// </summary>
-		public List<UIVertex> Vertices { get; private set; }
-
 		public void SetVerticesDirty() { Engine.MarkDirty(this); }
 		public void SetAllDirty() { Engine.MarkDirty(this); }
 
@@ -79,9 +74,7 @@ namespace UnityEngine.UI
 
 		internal void Rebuild()
 		{
-			var vbo = new List<UIVertex>();
-			OnFillVBO(vbo);
-			Vertices = vbo;
+			OnFillVBO(new List<UIVertex>());
 		}
 
 		protected virtual void OnFillVBO(List<UIVertex> vbo) { }
