@@ -14,11 +14,6 @@ using Xunit;
 /// </summary>
 public class GameTests
 {
-	static string[] Shows(string output)
-	{
-		return output.Split("Scene: ", StringSplitOptions.RemoveEmptyEntries);
-	}
-
 	/// <summary>
 	/// The cards a fan shows ("##" face down), empty when the fan is not on the screen.
 	/// </summary>
@@ -37,18 +32,10 @@ public class GameTests
 			.Sum(m => m.Groups[2].Value.Split(' ', StringSplitOptions.RemoveEmptyEntries).Length);
 	}
 
-	static PlayingCard Card(string name)
-	{
-		string rank = name.Substring(0, name.Length - 1);
-		int suit = "CDHSJ".IndexOf(name[name.Length - 1]);
-		int r = rank == "A" ? 1 : rank == "J" ? 11 : rank == "Q" ? 12 : rank == "K" ? 13 : int.Parse(rank);
-		return new PlayingCard(r, suit == 4 ? PlayingCardSuit.Jokers : (PlayingCardSuit)suit);
-	}
-
 	static T Hold<T>(T cards, string names) where T : CardCollection
 	{
 		foreach (string name in names.Split(' ')) {
-			cards.AppendCard(Card(name));
+			cards.AppendCard(RulesTests.Card(name));
 		}
 		return cards;
 	}
@@ -83,7 +70,7 @@ public class GameTests
 
 	static string[] Play(Session s, int seed, params object[] commands)
 	{
-		string[] shows = Shows(s.Play(seed, commands.SelectMany(c => c as string[] ?? new[] { (string)c }).ToArray()));
+		string[] shows = Session.Shows(s.Play(seed, commands.SelectMany(c => c as string[] ?? new[] { (string)c }).ToArray()));
 		Assert.DoesNotContain("Exception", s.Log);
 		return shows;
 	}

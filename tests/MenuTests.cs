@@ -15,14 +15,6 @@ public class MenuTests
 	const string Dictionary = "System.Collections.Generic.Dictionary`2[[System.String, System.Private.CoreLib],[System.Object, System.Private.CoreLib]], System.Private.CoreLib";
 
 	/// <summary>
-	/// The screen of each show in a run.
-	/// </summary>
-	static string[] Shows(string output)
-	{
-		return output.Split("Scene: ", StringSplitOptions.RemoveEmptyEntries);
-	}
-
-	/// <summary>
 	/// PlayerPrefs holding only StorageManager's app state with these statistics (name, value, …).
 	/// </summary>
 	static void SaveStatistics(Session s, params string[] pairs)
@@ -39,7 +31,7 @@ public class MenuTests
 	public void FirstRunWelcomesAndALaterRunGoesStraightToTheMainMenu()
 	{
 		using (var s = new Session()) {
-			string[] first = Shows(s.Play(3, "show", "tap Guest", "show"));
+			string[] first = Session.Shows(s.Play(3, "show", "tap Guest", "show"));
 			Assert.StartsWith("WelcomeScene\n[Connect]\n[Guest]\n", first[0]);
 			Assert.Contains("Analytics started", s.Log);
 			Assert.Contains("*********", s.Log);
@@ -66,7 +58,7 @@ public class MenuTests
 	public void SideMenuKeepsSoundAndSpeedAndOpensTheDialogs()
 	{
 		using (var s = new Session()) {
-			string[] welcome = Shows(s.Play(3, "tap Menu", "show", "tap Sound", "tap Speed", "show", "tap Speed", "show", "tap Close", "show"));
+			string[] welcome = Session.Shows(s.Play(3, "tap Menu", "show", "tap Sound", "tap Speed", "show", "tap Speed", "show", "tap Close", "show"));
 			Assert.Contains("SoundImage: SoundOn\nSpeedImage: Fast\n", welcome[0]);
 			Assert.Contains("SoundImage: SoundOff\nSpeedImage: Zippy\n", welcome[1]);
 			Assert.Contains("SpeedImage: Normal\n", welcome[2]);
@@ -74,7 +66,7 @@ public class MenuTests
 			// The taps on Menu and Sound play; once off, nothing does.
 			Assert.Equal(2, Regex.Matches(s.Log, "Sound: ButtonTap").Count);
 
-			string[] main = Shows(s.Play(3, "tap Guest", "tap Menu", "show", "tap Sound", "tap Speed", "show",
+			string[] main = Session.Shows(s.Play(3, "tap Guest", "tap Menu", "show", "tap Sound", "tap Speed", "show",
 				"tap Statistics", "show", "tap Done", "show", "tap Menu", "tap Rules", "show"));
 			Assert.Contains("SoundImage: SoundOff\nSpeedImage: Normal\n", main[0]);
 			Assert.Contains("SoundImage: SoundOn\nSpeedImage: Fast\n", main[1]);
@@ -92,7 +84,7 @@ public class MenuTests
 		using (var s = new Session()) {
 			SaveStatistics(s, "GameCount.Easy", "1", "Loss.Easy", "1", "GameCount.Hard", "7", "Victory.Hard", "5", "Loss.Hard", "2",
 				"HandsCount.Hard", "20", "HandsWon.Hard", "12", "BestHand.Hard", "85", "HighScore.Hard", "515");
-			string[] shows = Shows(s.Play(3, "tap Guest", "tap PlayerInfo", "show", "tap Done", "show",
+			string[] shows = Session.Shows(s.Play(3, "tap Guest", "tap PlayerInfo", "show", "tap Done", "show",
 				"tap Menu", "tap Statistics", "show", "key escape", "show"));
 			Assert.Contains("EasyGames: \"1\"\nEasyGamesWon: \"0\"\nEasyGamesLost: \"1\"\nEasyHands: \"0\"\n", shows[0]);
 			Assert.Contains("MediumGames: \"0\"\n", shows[0]);
@@ -109,7 +101,7 @@ public class MenuTests
 	public void RulesDialogTabsSwitchPagesAndDoneOrEscapeClose()
 	{
 		using (var s = new Session()) {
-			string[] shows = Shows(s.Play(3, "tap Menu", "tap Rules", "show", "tap Scoring", "show", "tap GamePlay", "show", "tap Credits", "show",
+			string[] shows = Session.Shows(s.Play(3, "tap Menu", "tap Rules", "show", "tap Scoring", "show", "tap GamePlay", "show", "tap Credits", "show",
 				"tap Done", "show", "tap Menu", "tap Rules", "key escape", "show"));
 			string[] tabs = { "Overview", "Scoring", "GamePlay", "Credits" };
 			for (int i = 0; i < tabs.Length; i++) {
@@ -129,7 +121,7 @@ public class MenuTests
 			string none = s.Play(3, "tap Guest", "show", "tap Medium");
 			Assert.DoesNotContain("Resume", none);
 			Assert.Contains("MediumImage: NeverPlayed\n", none);
-			string[] shows = Shows(s.Play(3, "show", "tap Resume", "tap Menu", "tap Forfeit", "tap ConfirmForfeit", "tap Continue", "show"));
+			string[] shows = Session.Shows(s.Play(3, "show", "tap Resume", "tap Menu", "tap Forfeit", "tap ConfirmForfeit", "tap Continue", "show"));
 			Assert.Contains("ResumeImage: Medium\nResumeLabel: MediumGame\nResumePlayerScore: \"0\"\nResumeOpponentScore: \"0\"\n[Resume]\n", shows[0]);
 			Assert.StartsWith("MainMenu\n", shows[1]);
 			Assert.DoesNotContain("Resume", shows[1]);

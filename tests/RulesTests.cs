@@ -52,7 +52,7 @@ public class RulesTests : IDisposable
 	/// <summary>
 	/// "7H", "10D", "AS", "QC"; "0J" and "1J" are the jokers.
 	/// </summary>
-	static PlayingCard Card(string name)
+	internal static PlayingCard Card(string name)
 	{
 		string rank = name.Substring(0, name.Length - 1);
 		char suit = name[name.Length - 1];

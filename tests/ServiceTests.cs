@@ -19,11 +19,6 @@ public class ServiceTests
 
 	static readonly string[] LoseByForfeit = { "tap Easy", "tap Menu", "tap Forfeit", "tap ConfirmForfeit" };
 
-	static string[] Shows(string output)
-	{
-		return output.Split("Scene: ", StringSplitOptions.RemoveEmptyEntries);
-	}
-
 	static int Count(string text, string part)
 	{
 		return Regex.Matches(text, Regex.Escape(part)).Count;
@@ -39,7 +34,7 @@ public class ServiceTests
 
 	static string[] Play(Session s, params object[] commands)
 	{
-		return Shows(s.Play(3, commands.SelectMany(c => c as string[] ?? new[] { (string)c }).ToArray()));
+		return Session.Shows(s.Play(3, commands.SelectMany(c => c as string[] ?? new[] { (string)c }).ToArray()));
 	}
 
 	[Fact]

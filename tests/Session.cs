@@ -19,6 +19,14 @@ public sealed class Session : IDisposable
 	/// </summary>
 	public string Log { get; private set; }
 
+	/// <summary>
+	/// The screen of each show in a run.
+	/// </summary>
+	public static string[] Shows(string output)
+	{
+		return output.Split("Scene: ", StringSplitOptions.RemoveEmptyEntries);
+	}
+
 	public void Graph(string json)
 	{
 		File.WriteAllText(GraphPath, json);
