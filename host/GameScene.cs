@@ -150,9 +150,8 @@ public static partial class Scenes
 	/// </summary>
 	static T ScoreCard<T>(string name, GameObject prefabs) where T : ScoreCardScene
 	{
-		GameObject dialog = Node(name, prefabs);
-		T script = dialog.AddComponent<T>();
-		Animated(dialog, "dismiss", 0.3f, "DismissAnimationDone");
+		T script = Dialog<T>(name, prefabs);
+		GameObject dialog = script.gameObject;
 		script.headerLabel = Label("Header", dialog);
 		const int rows = 6;
 		script.roundLabels = new Text[rows];
@@ -189,16 +188,14 @@ public static partial class Scenes
 		script.facebookButton = Tap("GameOverConnect", dialog, script.FacebookConnectTapped).transform;
 		Tap("Share", dialog, script.ShareButtonTapped);
 
-		GameObject levelUp = Node("LevelUp", prefabs);
-		LevelUpAlert alert = levelUp.AddComponent<LevelUpAlert>();
-		Animated(levelUp, "dismiss", 0.3f, "DismissAnimationDone");
+		LevelUpAlert alert = Dialog<LevelUpAlert>("LevelUp", prefabs);
+		GameObject levelUp = alert.gameObject;
 		alert.levelLabel = Label("NewLevel", levelUp);
 		Tap("LevelUpContinue", levelUp, alert.ContinueSelected);
 		script.levelUpPrefab = levelUp.transform;
 
-		GameObject connect = Node("FacebookPrompt", prefabs);
-		FacebookEnableAlert prompt = connect.AddComponent<FacebookEnableAlert>();
-		Animated(connect, "dismiss", 0.3f, "DismissAnimationDone");
+		FacebookEnableAlert prompt = Dialog<FacebookEnableAlert>("FacebookPrompt", prefabs);
+		GameObject connect = prompt.gameObject;
 		Label("Prompt", connect, "Connect to Facebook?");
 		Tap("NoThanks", connect, prompt.NoThanksSelected);
 		Tap("PromptConnect", connect, prompt.ConnectSelected);
@@ -208,9 +205,8 @@ public static partial class Scenes
 
 	static Transform Forfeit(GameObject prefabs)
 	{
-		GameObject dialog = Node("ForfeitDialog", prefabs);
-		ForfeitAlertDialog script = dialog.AddComponent<ForfeitAlertDialog>();
-		Animated(dialog, "dismiss", 0.3f, "DismissAnimationDone");
+		ForfeitAlertDialog script = Dialog<ForfeitAlertDialog>("ForfeitDialog", prefabs);
+		GameObject dialog = script.gameObject;
 		Label("Question", dialog, "Forfeit this game?");
 		Tap("ConfirmForfeit", dialog, script.ForfeitSelected);
 		Tap("Cancel", dialog, script.CancelSelected);

@@ -78,6 +78,17 @@ public static partial class Scenes
 	}
 
 	/// <summary>
+	/// A dialog prefab with its script; "dismiss" slides it out and its clip's end sends
+	/// DismissAnimationDone.
+	/// </summary>
+	internal static T Dialog<T>(string name, GameObject prefabs) where T : Component
+	{
+		GameObject dialog = Node(name, prefabs);
+		Animated(dialog, "dismiss", 0.3f, "DismissAnimationDone");
+		return dialog.AddComponent<T>();
+	}
+
+	/// <summary>
 	/// Built inactive and turned on once whole, so Awake sees the fields set as in a loaded scene.
 	/// </summary>
 	internal static GameObject Canvas(string name)
@@ -154,9 +165,8 @@ public static partial class Scenes
 
 	internal static Transform SideMenu(GameObject prefabs, bool inGame)
 	{
-		GameObject menu = Node(inGame ? "GameMenu" : "SideMenu", prefabs);
-		GameMenuScene script = menu.AddComponent<GameMenuScene>();
-		Animated(menu, "dismiss", 0.3f, "DismissAnimationDone");
+		GameMenuScene script = Dialog<GameMenuScene>(inGame ? "GameMenu" : "SideMenu", prefabs);
+		GameObject menu = script.gameObject;
 		script.statisticsPrefab = Statistics(prefabs);
 		script.instructionsPrefab = Instructions(prefabs);
 		script.soundImage = Picture("SoundImage", menu).transform;
