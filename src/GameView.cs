@@ -573,6 +573,7 @@ public class GameView : MonoBehaviour {
             UpdateCurrentMeld();
         } else if (mode == GameViewMode.Joker) {
             mode = GameViewMode.Meld;
+            layoffId = -1;
             jokerSelectionSurface.gameObject.SetActive (false);
             jokerHighlight.SetBool ("Enabled", false);
             baseMeldImage.gameObject.SetActive (true);

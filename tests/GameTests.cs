@@ -160,6 +160,26 @@ public class GameTests
 	}
 
 	[Fact]
+	public void ClickedJokerThatFitsTwoMeldsStaysPlainUntilTheMeldIsChosenAndRecallForgetsTheChoice()
+	{
+		using (var s = new Session()) {
+			// 10H JH QH and 3C 3D 3S on the table: the joker fits both.
+			string[] shows = Play(s, 79, "tap Guest", "tap Easy", "drag QH PlayerHand", "click 10H", "click JH", "click QH", "tap Commit",
+				"click 3C", "click 3D", "click 3S", "tap Commit", "click 1J", "show", "tap Commit", "show", "click JH", "show",
+				"tap Recall", "tap Commit", "click 3D", "show");
+			Assert.Contains("MeldLine: 1J\n[Commit]\n[Recall]\n", shows[0]);
+			// Commit asks which meld: the joker is not laid off yet.
+			Assert.Contains("PlayerMeldCards: 3C 3D 3S\n", shows[1]);
+			Assert.Contains("MeldLine: 1J\n[Recall]\n[Menu]", shows[1]);
+			Assert.Contains("Joker: 1J\nChoices: 9H KH\n", shows[2]);
+			// Recall in the joker choice forgets the series: the next Commit asks again and the threes are chosen.
+			Assert.Contains("PlayerMeldCards: 10H JH QH\nPlayerMeldScore: \"30\"\nPlayerMeldCards: 3C 3D 3H 3S\nPlayerMeldScore: \"24\"\n", shows[3]);
+			Assert.Contains("PlayerMeld: \"54\"", shows[3]);
+			Assert.Contains("MeldLine:\n", shows[3]);
+		}
+	}
+
+	[Fact]
 	public void DiscardIsADragOntoDiscardButNotOfTheCardJustTakenAndADragWithinTheHandReordersIt()
 	{
 		using (var s = new Session()) {

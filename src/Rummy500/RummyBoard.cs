@@ -700,7 +700,7 @@ namespace Rummy500
 		}
 
 		/// <summary>
-		/// True if every card can be laid off on a single existing meld, trying the cards
+		/// True if every card can be laid off on a single existing meld, trying copies of the cards
 		/// repeatedly in any order; an empty set is never valid.
 		/// </summary>
 		public bool IsValidLayoff(RummyMeld meld) {
@@ -720,7 +720,7 @@ namespace Rummy500
 						foreach (var card in testCards)
 						{
 							if (layoffMeld.CanAddCard (card)) {
-								layoffMeld.AppendCard (card);
+								layoffMeld.AppendCard (card.Copy ());
 
 								testCards.RemoveCard (card);
 								changed = true;
@@ -815,7 +815,7 @@ namespace Rummy500
 						foreach (var card in testCards)
 						{
 							if (layoffMeld.CanAddCard (card)) {
-								layoffMeld.AppendCard (card);
+								layoffMeld.AppendCard (card.Copy ());
 
 								testCards.RemoveCard (card);
 								changed = true;
