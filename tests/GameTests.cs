@@ -357,4 +357,16 @@ public class GameTests
 			Assert.Equal(54, Cards(shows[1]));
 		}
 	}
+
+	[Fact]
+	public void ResumeAfterAHintBringsBackTheTableInPlayNotATrialBoardOfTheComputer()
+	{
+		using (var s = new Session()) {
+			// The hint for this draw is a deep discard, which the computer scores by playing the turn out on copies.
+			string[] shows = Play(s, 93, "tap Guest", "tap Easy", "show", "tap Hint", "tap Menu", "tap MainMenu", "tap Resume", "show",
+				"tap Hint");
+			Assert.Equal(shows[0], shows[1]);
+			Assert.Equal(shows[0], Play(s, 93, "tap Resume", "show")[0]);
+		}
+	}
 }

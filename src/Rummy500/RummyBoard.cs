@@ -54,6 +54,12 @@ namespace Rummy500
         /// </summary>
         public DateTime lastSavedDate;
 
+        /// <summary>
+        /// True for a copy made by the copy constructor: a trial board of the computer's, which is
+        /// never saved.
+        /// </summary>
+        private bool trial;
+
         public RummyBoard()
         {
             stage = GameStage.Deal;
@@ -105,6 +111,7 @@ namespace Rummy500
         /// </summary>
         public RummyBoard(RummyBoard board) : this(board.Config)
         {
+            trial = true;
             stage = board.Stage;
             meldCard = board.MeldCard;
             drawnCard = board.DrawnCard;
@@ -282,11 +289,12 @@ namespace Rummy500
 
         #region Action Methods
         /// <summary>
-        /// Saves the board
+        /// Saves the board, unless it is a trial copy
         /// </summary>
         public void SaveGame()
         {
-            GameAccessLayer.SaveGame(this);
+            if (!trial)
+                GameAccessLayer.SaveGame(this);
         }
 
 		public DealMove StartNewHand() {
