@@ -66,11 +66,10 @@ public class WelcomeSceneScript : MonoBehaviour
 		facebookButton.enabled = false;
 		guestButton.enabled = false;
 
-		// Stores the chosen sign-in mode locally before the login result is known.
-		StorageManager.SetLocalValue ("Welcome.FacebokConnect", "true");
-
 		PlayerManager.LoginWithFacebook (error => {
 			if (string.IsNullOrEmpty(error)) {
+				// The chosen sign-in mode is stored only once the login has succeeded.
+				StorageManager.SetLocalValue ("Welcome.FacebokConnect", "true");
 				Application.LoadLevel("MainMenu");
 			}
 			else {

@@ -43,6 +43,8 @@ public class ServiceTests
 		using (var failed = new Session()) {
 			Assert.StartsWith("WelcomeScene\n[Connect]\n[Guest]\n", Play(failed, "tap Connect", "show")[0]);
 			Assert.Contains("Facebook Login email failed", failed.Log);
+			// Nothing was chosen, so the next start welcomes the player again.
+			Assert.StartsWith("WelcomeScene\n[Connect]\n[Guest]\n", Play(failed, "show")[0]);
 		}
 		using (var s = new Session()) {
 			s.Graph(Ann);
@@ -53,6 +55,7 @@ public class ServiceTests
 			// The 21 offline statistics, each queued and uploaded once (the last waits for more).
 			Assert.Equal(1, Count(s.Log, "\"key\":\"Regular.Easy.GameCount\""));
 			Assert.Equal(1, Pending(s));
+			Assert.StartsWith("MainMenu\n", Play(s, "show")[0]);
 		}
 	}
 
