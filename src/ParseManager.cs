@@ -113,11 +113,12 @@ public class ParseManager : MonoBehaviour
         } 
         else 
         {
-            currentState = State.Ready; 
-            // The fetch starts before the handler runs and only finishes frames later, so
-            // listeners should wait for UPDATED_NOTIFICATION rather than assume state is present.
-            FetchAppState();
+            // The handler runs before the state is Ready, so the events it queues go up with this
+            // first fetch. The fetch only finishes frames later, so listeners should wait for
+            // UPDATED_NOTIFICATION rather than assume state is present.
             completionHandler(null);
+            currentState = State.Ready; 
+            FetchAppState();
             NotificationManager.PostNotification(this, LOGIN_NOTIFICATION);
         }
     }

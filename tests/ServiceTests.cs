@@ -52,9 +52,9 @@ public class ServiceTests
 			// The menu started while the profile was loading, so it showed "Loading..." first.
 			Assert.True(s.Log.IndexOf("Ad: interstitial loaded") < s.Log.IndexOf("MyPictureCallback"));
 			Assert.Contains("Upload succeeded", s.Log);
-			// The 21 offline statistics, each queued and uploaded once (the last waits for more).
+			// The 21 offline statistics, each queued and uploaded once with the login's fetch.
 			Assert.Equal(1, Count(s.Log, "\"key\":\"Regular.Easy.GameCount\""));
-			Assert.Equal(1, Pending(s));
+			Assert.Equal(0, Pending(s));
 			Assert.StartsWith("MainMenu\n", Play(s, "show")[0]);
 		}
 	}
@@ -83,7 +83,7 @@ public class ServiceTests
 			s.Play(3, "tap Connect");
 			string again = Play(s, "show")[0];
 			Assert.Contains("Cameo: Picture\nPlayerName: \"Ann\"", again);
-			// The statistics left over uploaded, none migrated again.
+			// None migrated again.
 			Assert.Equal(0, Pending(s));
 			File.Delete(s.GraphPath);
 			string offline = Play(s, "show", "wait 121")[0];
@@ -103,14 +103,15 @@ public class ServiceTests
 				["localAppState"] = "{\"statistics\": {\"$type\": \"System.Collections.Generic.Dictionary`2[[System.String, System.Private.CoreLib],"
 					+ "[System.Object, System.Private.CoreLib]], System.Private.CoreLib\", \"StatisticType.HighScore.Easy\": \"120\"}}",
 				["pendingEvents"] = "[{\"$type\": \"Rummy500.GameEvent, Rummy500\", \"statistic\": 6, \"value\": 120}]" }));
-			string[] shows = Play(s, "tap Guest", LoseByForfeit, "tap GameOverConnect", "show", "tap Continue", "tap PlayerInfo", "show");
+			string[] shows = Play(s, "tap Guest", LoseByForfeit, "tap GameOverConnect", "show", "tap Continue", "tap PlayerInfo", "show",
+				"tap Done", Enumerable.Repeat(LoseByForfeit.Append("tap Continue"), 5).SelectMany(c => c).ToArray());
 			Assert.DoesNotContain("[GameOverConnect]", shows[0]);
 			Assert.Contains("GameOverPlayerName: \"Ann\"", shows[0]);
-			// The login's fetch (3 events), then the 21 migrated statistics by tens.
-			Assert.Equal(3, Count(s.Log, "Upload succeeded"));
-			Assert.Equal(1, Pending(s));
-			// The server adds the lost game, pending and again in the migrated total, and keeps the larger high score.
-			Assert.Contains("EasyGamesLost: \"2\"", shows[1]);
+			// The login's fetch with the 21 migrated statistics, then the ten events of five games signed in.
+			Assert.Equal(2, Count(s.Log, "Upload succeeded"));
+			Assert.Equal(0, Pending(s));
+			// The server counts the guest's lost game once, in the migrated total, and keeps the larger high score.
+			Assert.Contains("EasyGamesLost: \"1\"", shows[1]);
 			Assert.Contains("EasyHighScore: \"120\"", shows[1]);
 		}
 	}

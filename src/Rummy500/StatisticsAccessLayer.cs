@@ -70,13 +70,18 @@ namespace Rummy500
 
 		/// <summary>
 		/// Runs once per install: the flag lives in local settings, so the current totals are
-		/// queued as upload events only until the flag is set. Experience is not part of this
+		/// queued as upload events only until the flag is set. The queued events of the same
+		/// statistics are dropped, as the totals hold them. Experience is not part of this
 		/// migration.
 		/// </summary>
 		public static void MigrateOfflineStatistics ()
 		{
 			var migratedFlag = StorageManager.LocalValue ("Statistics.MigrationDone");
 			if (migratedFlag == null) {
+				StorageManager.RemoveAppEvents (appEvent => {
+					var gameEvent = appEvent as GameEvent;
+					return gameEvent != null && gameEvent.statistic != StatisticType.Experience && gameEvent.difficulty <= Difficulty.Hard;
+				});
 				// Relies on Easy..Hard being contiguous enum values; a difficulty added outside
 				// that range would be skipped here and in the merge below.
 				for (Difficulty i=Difficulty.Easy; i<=Difficulty.Hard; i++) {
