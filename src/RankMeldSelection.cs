@@ -57,12 +57,9 @@ public class RankMeldSelection : MonoBehaviour
         Initialize();
         meld = rankMeld;
         maps = meld.GetPossibleMappings();
-		// The third button and the middle divider hide when fewer than three mappings exist. They
-		// are never re-enabled here, so a later load with three mappings still shows them hidden.
-		if (maps.Count < 3) {
-			meldButtons[2].gameObject.SetActive(false);
-			middleImage.gameObject.SetActive(false);
-		}
+		// The third button and the middle divider show only when there are three mappings.
+		meldButtons[2].gameObject.SetActive(maps.Count >= 3);
+		middleImage.gameObject.SetActive(maps.Count >= 3);
         var mapIndex = 0;
         // Needs at least as many fans as mappings; each mapping fills the fan with the same index.
         for (mapIndex = 0; mapIndex < maps.Count; mapIndex++)

@@ -245,6 +245,13 @@ public class RulesTests : IDisposable
 	}
 
 	[Fact]
+	public void TwoJokersInARunCanGoBelowItAboveItOrOneAtEachEnd()
+	{
+		RummyMeld run = MeldOf("5H 6H 7H 0J 1J");
+		Assert.Equal(new[] { "4H(0J),3H(1J)", "8H(0J),9H(1J)", "4H(0J),8H(1J)" }, run.GetPossibleMappings().Select(m => m.ToString()));
+	}
+
+	[Fact]
 	public void AHandEndsWhenAHandEmptiesOrTheDeckRunsOut()
 	{
 		RummyBoard board = Deal(7);

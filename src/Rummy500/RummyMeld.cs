@@ -1097,7 +1097,7 @@ namespace Rummy500
         int highRank = 0;
         foreach(PlayingCard card in Cards)
         {
-          if(card.Rank == 1)
+          if(card.Rank == 1 && card.Suit != PlayingCardSuit.Jokers)
             aceExists = true;
           if(card.Suit == PlayingCardSuit.Jokers)
           {
