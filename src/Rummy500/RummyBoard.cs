@@ -712,38 +712,7 @@ namespace Rummy500
 		/// repeatedly in any order; an empty set is never valid.
 		/// </summary>
 		public bool IsValidLayoff(RummyMeld meld) {
-			bool valid = false;
-
-			if (meld.Count > 0) {
-				foreach (var m in melds) {
-					RummyMeld layoffMeld = new RummyMeld (m);
-					CardCollection testCards = new CardCollection (meld);
-					bool changed = true;
-
-					// The loop restarts after each added card because one card can make another
-					// fit, such as extending a run in two steps.
-					while (changed) {
-						changed = false;
-
-						foreach (var card in testCards)
-						{
-							if (layoffMeld.CanAddCard (card)) {
-								layoffMeld.AppendCard (card.Copy ());
-
-								testCards.RemoveCard (card);
-								changed = true;
-								break;
-							}
-						}
-					}
-
-					if (testCards.Count == 0) {
-						valid = true;
-					}
-				}
-			}
-
-			return valid;
+			return GetPossibleMeldsForLayoff (meld).Count > 0;
 		}
 
 		/// <summary>
@@ -817,6 +786,8 @@ namespace Rummy500
 					CardCollection testCards = new CardCollection (layoff);
 					bool changed = true;
 
+					// The loop restarts after each added card because one card can make another
+					// fit, such as extending a run in two steps.
 					while (changed) {
 						changed = false;
 
