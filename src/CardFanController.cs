@@ -128,9 +128,8 @@ public class CardFanController : MonoBehaviour {
 				pos.x += computedSpacing / 2;
 			} 
 		} else if (alignment == CardAlignment.Left || alignment == CardAlignment.Right) {
-			if (compactToFit && (cards.Count + 1) * spacing > frame.Width) {
-				// Divides by cards.Count - 1, so with a single card this becomes a division by
-				// zero, yielding infinity or NaN.
+			// A single card keeps the spacing, as there is no gap between cards to divide.
+			if (compactToFit && cards.Count > 1 && (cards.Count + 1) * spacing > frame.Width) {
 				computedSpacing = ((float)frame.Width - cardWidth) / (cards.Count - 1);
 			}
 			if (alignment == CardAlignment.Left) {
@@ -160,8 +159,8 @@ public class CardFanController : MonoBehaviour {
 			}
 		} else {
 			// Vertical alignments compact against the frame height minus one card height, so the
-			// first and last cards stay inside.
-			if (compactToFit && (cards.Count * spacing) > (frame.Height - cardHeight)) {
+			// first and last cards stay inside; a single card keeps the spacing.
+			if (compactToFit && cards.Count > 1 && (cards.Count * spacing) > (frame.Height - cardHeight)) {
 				computedSpacing = ((float)frame.Height - cardHeight) / (cards.Count - 1);
 			}
 			if (alignment == CardAlignment.Bottom) {

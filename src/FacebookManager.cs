@@ -208,7 +208,7 @@ public class FacebookManager : MonoBehaviour
                 NotificationManager.PostNotification(this, "UserProfileUpdated");
 
                 // SignedIn is set only after the profile and picture are loaded; if the profile
-                // fetch fails this callback never runs and the state stays SigningIn.
+                // fetch fails this callback never runs and the state returns to Initialized.
                 SetCurrentState(State.SignedIn);
 
                 if (handler != null) {
@@ -312,6 +312,8 @@ public class FacebookManager : MonoBehaviour
                 Util.Log("APICallback");
                 if (result.Error != null) {
                     Util.LogError(result.Error);
+                    // The sign-in ends without a profile, so later sign-ins and fetches do not wait on it.
+                    SetCurrentState(State.Initialized);
                     return;
                 }
 

@@ -41,10 +41,10 @@ public class GameMenuCard : MonoBehaviour
 
 	#region Cleanup Methods
 	/// <summary>
-	/// Unsubscribing on disable, while subscribing happens only in Start, means a tile that is
-	/// re-enabled stops refreshing.
+	/// Subscribing happens only in Start, so the tile unsubscribes when destroyed, not when
+	/// disabled, and a re-enabled tile keeps refreshing.
 	/// </summary>
-	void OnDisable()
+	void OnDestroy()
 	{
 		StatisticsAccessLayer.PlayerExperienceUpdated -= ReloadStatistics;
 	}

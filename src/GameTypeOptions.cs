@@ -42,8 +42,8 @@ public class GameTypeOptions : MonoBehaviour {
     {
         SoundManager.PlaySound(Sounds.ButtonTap);
         DisableButtons();
-		// The configuration with its difficulty is built here but never passed along; StartGame
-		// receives only this component.
+		// The difficulty is not passed along: its setter stores it in PlayerPrefs, where the game
+		// scene's new configuration reads it. StartGame receives only this component.
 		var config = new RummyConfiguration ();
 		config.Difficulty = Difficulty.Easy;
         if (StartGame != null)

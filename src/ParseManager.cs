@@ -103,12 +103,12 @@ public class ParseManager : MonoBehaviour
             yield return null;
         } while (!loginTask.IsCompleted); 
         
-        // A cancelled task carries no exception, so the message line would throw on cancellation.
+        // A cancelled task carries no exception, so its message is "cancelled".
         if (loginTask.IsFaulted || loginTask.IsCanceled) 
         {
             currentState = State.Failed; 
             Debug.LogException(loginTask.Exception);
-            completionHandler("Parse Login failed: " + loginTask.Exception.Message);
+            completionHandler("Parse Login failed: " + (loginTask.IsCanceled ? "cancelled" : loginTask.Exception.Message));
             DumpParseError(loginTask.Exception);
         } 
         else 
@@ -211,6 +211,11 @@ public class ParseManager : MonoBehaviour
 
     void DumpParseError(AggregateException exception) 
     {
+        // A cancelled task has no exception to dump.
+        if (exception == null) 
+        {
+            return;
+        }
         foreach (Exception innerException in exception.InnerExceptions) 
         {
             ParseException parseException = innerException as ParseException;

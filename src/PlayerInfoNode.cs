@@ -41,7 +41,7 @@ public class PlayerInfoNode : MonoBehaviour {
     if (PlayerManager.GetCurrentState() == PlayerManager.State.Loading) {
       nameLabel.text = "Loading...";
       playerImage.sprite = PlayerManager.GetPlayerImage();
-      overlayImage.sprite = Instantiate(Resources.Load("Player/OfflineCameoTimer", typeof(Sprite))) as Sprite;
+      overlayImage.sprite = Resources.Load("Player/OfflineCameoTimer", typeof(Sprite)) as Sprite;
       overlayImage.gameObject.SetActive(true);
 
       // The callback runs this update again once loading finishes. Returning here leaves the level
@@ -63,14 +63,14 @@ public class PlayerInfoNode : MonoBehaviour {
     float fill = PlayerManager.GetLevelCompletionPercent();
 
     if (PlayerManager.GetCurrentState() == PlayerManager.State.Loading) {
-      overlayImage.sprite = Instantiate(Resources.Load("Player/OfflineCameoTimer", typeof(Sprite))) as Sprite;
+      overlayImage.sprite = Resources.Load("Player/OfflineCameoTimer", typeof(Sprite)) as Sprite;
       overlayImage.gameObject.SetActive(true);
 
       Animator anim = GetComponentInChildren<Animator>();
       anim.SetBool("start", true);
 
     } else if (PlayerManager.GetCurrentState() == PlayerManager.State.Offline) {
-      overlayImage.sprite = Instantiate(Resources.Load("Player/ConnectionLost", typeof(Sprite))) as Sprite;
+      overlayImage.sprite = Resources.Load("Player/ConnectionLost", typeof(Sprite)) as Sprite;
       overlayImage.gameObject.SetActive(true);
       
       Animator anim = gameObject.GetComponentInChildren<Animator>();
@@ -89,6 +89,8 @@ public class PlayerInfoNode : MonoBehaviour {
     if (level != currentLevel || fill != currentFill) {
       if (animated) {
         if (level != currentLevel) {
+          // Taken at once, so an update during the animation does not start a second level-up.
+          currentLevel = level;
           StartCoroutine(AnimateLevelUp());
         }
         else {
@@ -121,8 +123,6 @@ public class PlayerInfoNode : MonoBehaviour {
     float fill = PlayerManager.GetLevelCompletionPercent();
     yield return StartCoroutine(AnimateToFill(fill));
 
-    // currentLevel keeps its old value until both fill animations end, about two seconds, so
-    // updates in that time still count as a level change.
     currentLevel = level;
   }
 

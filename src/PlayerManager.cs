@@ -396,7 +396,7 @@ public class PlayerManager : MonoBehaviour
 		// Any state other than SignedIn shows the loading picture, whatever the account type.
 		if (shared.currentState != State.SignedIn) 
 		{
-			return (Sprite)Instantiate(Resources.Load("Player/LoadingCameo", typeof(Sprite)));
+			return (Sprite)Resources.Load("Player/LoadingCameo", typeof(Sprite));
 		} else {
 			if (shared.type == AccountType.Facebook) 
 			{

@@ -81,12 +81,12 @@ public class StatisticsDialog : MonoBehaviour
 		float start = scrollRect.horizontalNormalizedPosition;
 		float target = 0.5f;
 
-		// The normalized position is banded into left, middle and right snap targets of 0.2, 0.5
-		// and 0.8.
+		// The normalized position is banded into left, middle and right snap targets of 0, 0.5
+		// and 1, where DifficultytSelected places the cards.
 		if (scrollRect.horizontalNormalizedPosition <= 0.3f) {
-			target = 0.2f;
+			target = 0f;
 		} else if (scrollRect.horizontalNormalizedPosition >= 0.7f) {
-			target = 0.8f;
+			target = 1f;
 		}
 
 		// set snap duration
@@ -143,8 +143,9 @@ public class StatisticsDialog : MonoBehaviour
 		SoundManager.PlaySound(Sounds.ButtonTap);
 
 		// The button is hidden only on a successful login; on failure it stays so the user can
-		// retry.
+		// retry, and the error label tells why.
 		PlayerManager.LoginWithFacebook (error => {
+			facebookError.text = error;
 			if (string.IsNullOrEmpty(error)) {
 				facebookButton.gameObject.SetActive(false);
 			}

@@ -389,7 +389,7 @@ public class StorageManager: MonoBehaviour {
 		string json = PlayerPrefs.GetString (kGameStateClassName);
 
 		if (json != null && json != string.Empty) {
-			gameState = JsonConvert.DeserializeObject (json) as Dictionary<string,object>;
+			gameState = JsonConvert.DeserializeObject<Dictionary<string,object>> (json);
 		}
 		
 		if (gameState == null) {

@@ -143,6 +143,12 @@ public class ServiceTests
 			foreach (Type type in new[] { typeof(StorageManager), typeof(ParseManager), typeof(FacebookManager), typeof(PlayerManager) }) {
 				new GameObject(type.Name).AddComponent(type);
 			}
+			// A profile that fails to load ends that sign-in, so the next one runs.
+			string account = File.ReadAllText(graph);
+			FacebookManager.Signin(e => { });
+			File.WriteAllText(graph, "{}");
+			Engine.RunUntilIdle(10);
+			File.WriteAllText(graph, account);
 			string error = "none";
 			PlayerManager.LoginWithFacebook(e => error = e);
 			Engine.RunUntilIdle(10);
