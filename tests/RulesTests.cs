@@ -131,6 +131,8 @@ public class RulesTests : IDisposable
 		board.StartNewHand();
 		Assert.Equal(first, board.Dealer);
 		Assert.Equal(0, board.DiscardPile.Count);
+		// The computer's count of seen cards starts anew too: the last hand's upturn is gone.
+		Assert.Empty(board.KnownCards.DiscardPile);
 		Assert.Equal(13, board.PlayerHands[(int)dealer].Count);
 		board.StartNewHand();
 		Assert.Equal(dealer, board.Dealer);
@@ -242,6 +244,10 @@ public class RulesTests : IDisposable
 		high.SortMeld();
 		Assert.Equal("5H,6H(0J),7H(1J),8H", new CardCollection(gaps).ToString());
 		Assert.Equal("JH,QH,KH(0J),AH", new CardCollection(high).ToString());
+		// Trying a card that leaves two gaps moves no joker of the meld.
+		Assert.False(high.CanAddCard(Card("9H")));
+		high.SortMeld();
+		Assert.Equal("JH,QH,KH(0J),AH", new CardCollection(high).ToString());
 	}
 
 	[Fact]
@@ -249,6 +255,8 @@ public class RulesTests : IDisposable
 	{
 		RummyMeld run = MeldOf("5H 6H 7H 0J 1J");
 		Assert.Equal(new[] { "4H(0J),3H(1J)", "8H(0J),9H(1J)", "4H(0J),8H(1J)" }, run.GetPossibleMappings().Select(m => m.ToString()));
+		// Under a high ace the joker left over after the king can go only below the run.
+		Assert.Equal(new[] { "9H(1J)" }, MeldOf("10H JH QH AH 0J 1J").GetPossibleMappings().Select(m => m.ToString()));
 	}
 
 	[Fact]

@@ -686,7 +686,7 @@ namespace Rummy500
 			int bestScore = 0;
 
 			foreach (PlayingCard card in hand) {
-				if (board.DrawnCard != null && card.UniqueId.Equals(board.DrawnCard.UniqueId)) {
+				if (forBoard.DrawnCard != null && card.UniqueId.Equals(forBoard.DrawnCard.UniqueId)) {
 					continue;
 				}
 

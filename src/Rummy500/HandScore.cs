@@ -25,9 +25,7 @@ namespace Rummy500
 			// Initialize hand score
 			this.handPoints = new int[2];
 			this.handPoints [0] = 0;
-			// The second player's hand points start at 1, not 0, so a recorded new score subtracts
-			// 1 from that player unless it is overwritten.
-			this.handPoints [1] = 1;
+			this.handPoints [1] = 0;
 		}
 
 		/// <summary>

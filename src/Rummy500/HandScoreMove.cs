@@ -13,9 +13,9 @@ namespace Rummy500
         }
 
 		/// <summary>
-		/// Records its card as an upturn that belongs to no player.
+		/// Records its card as a hand score move that belongs to no player.
 		/// </summary>
-		public HandScoreMove(PlayingCard c) : base(MoveType.Upturn, PlayerId.None) {
+		public HandScoreMove(PlayingCard c) : base(MoveType.HandScore, PlayerId.None) {
 			card = c;
 		}
 

@@ -182,13 +182,16 @@ namespace Rummy500
 
 		#region Private Move Methods
 		/// <summary>
-		/// A deal resets every hand and discard record and treats the whole deck as unseen again.
+		/// A deal resets every hand and discard record and the discard pile, and treats the whole
+		/// deck as unseen again.
 		/// </summary>
 		private void ApplyDealMove(DealMove move) {
 			for (int i = 0; i < 2; ++i) {
 				this.playerHands [i].RemoveAllCards ();
 				this.discardedCards [i].RemoveAllCards ();
 			}
+
+			this.discardPile.RemoveAllCards ();
 
 			this.cardsLeft.RemoveAllCards ();
 			this.cardsLeft.AppendCardsFromCollection (move.Deck);

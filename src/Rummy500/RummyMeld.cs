@@ -354,7 +354,8 @@ namespace Rummy500
         else if(type == MeldType.Series)
         {
           // A series of 13 is full, and a joker is always accepted below that. Real cards are
-          // tried on a copy so that this meld is not changed.
+          // tried on a copy so that this meld is not changed; the copy keeps no joker maps, so its
+          // append leaves this meld's jokers where they are.
           if(Cards.Count < 13)
           {
             if(card.Suit == PlayingCardSuit.Jokers)
@@ -362,6 +363,7 @@ namespace Rummy500
             else
             {
               RummyMeld testMeld = new RummyMeld(this);
+              testMeld.WildMaps.Clear();
               testMeld.AppendCard(card);
               canAdd = testMeld.IsValidMeld();
             }
@@ -665,8 +667,8 @@ namespace Rummy500
     }
     
     /// <summary>
-    /// In a series, this removes the card and everything on its shorter side, putting the card
-    /// itself into a new meld. If this meld drops below three cards it takes the new meld's cards.
+    /// In a series, this removes the card and everything on its shorter side, putting them into a
+    /// new meld. If this meld drops below three cards it takes the new meld's cards.
     /// A split meld under three cards returns null, and a rank meld always returns null.
     /// </summary>
     public RummyMeld RemoveCardFromMeld(PlayingCard card)
@@ -680,7 +682,7 @@ namespace Rummy500
         
         meld = new RummyMeld(MeldType.Series);
         meldCopy.Sort(CardSort.RankSuit);
-        int indexOfCard = IndexOfCard(card);
+        int indexOfCard = meldCopy.IndexOfCard(card);
         
         // When the card is nearer the high end, the top part is trimmed; otherwise the bottom part
         // is trimmed.
@@ -690,8 +692,7 @@ namespace Rummy500
           {
             PlayingCard meldCard = meldCopy.GetCardAtIndex(i);
             RemoveCard(meldCard);
-            if(meldCard.UniqueId == card.UniqueId)
-              meld.AppendCard(meldCard);
+            meld.AppendCard(meldCard);
           }
         }
         else
@@ -700,8 +701,7 @@ namespace Rummy500
           {
             PlayingCard meldCard = meldCopy.GetCardAtIndex(i);
             RemoveCard(meldCard);
-            if(meldCard.UniqueId == card.UniqueId)
-              meld.AppendCard(meldCard);
+            meld.AppendCard(meldCard);
           }
         }
         
@@ -1103,7 +1103,7 @@ namespace Rummy500
           {
             jokers.AppendCard(card);
           }
-          else
+          else if(card.Rank != 1)
           {
             if(card.Rank < lowRank || lowRank == 0)
               lowRank = card.Rank;
@@ -1112,6 +1112,7 @@ namespace Rummy500
           }
         }
         
+        // The ace is the low end beside a 2, else it stands above the king.
         if(lowRank == 2 && aceExists)
         {
           lowRank = 1;
@@ -1144,7 +1145,7 @@ namespace Rummy500
           PlayingCard joker1 = jokers[0];
           PlayingCard joker2 = jokers[1];
           
-          if(lowRank > 2 && !aceExists)
+          if(lowRank > 2)
           {
             CardCollection combo = new CardCollection();
             combo.AppendCard(joker1.Copy());

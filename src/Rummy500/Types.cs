@@ -49,7 +49,8 @@ namespace Rummy500
 		Upturn,
 		Draw,
 		Discard,
-		Meld
+		Meld,
+		HandScore
 	}
 
 	public enum DrawType
