@@ -43,23 +43,23 @@ public class CardFactory : MonoBehaviour {
 
 		// Shadow sprites are ordered Hearts, Diamonds, Spades, Clubs in cardShadows, which differs
 		// from the suit enum order.
-		int suitModifier = 0;
+		int shadowIndex = 0;
 		switch (card.Suit) {
 		case PlayingCardSuit.Clubs:
-			suitModifier = 3;
+			shadowIndex = 3;
 			break;
 		case PlayingCardSuit.Diamonds:
-			suitModifier = 1;
+			shadowIndex = 1;
 			break;
 		case PlayingCardSuit.Spades:
-			suitModifier = 2;
+			shadowIndex = 2;
 			break;
 		case PlayingCardSuit.Hearts:
-			suitModifier = 0;
+			shadowIndex = 0;
 			break;
 		}
 			
-		return cardShadows[suitModifier];
+		return cardShadows[shadowIndex];
 	}
 
 	private Transform spriteForCard(CardLibrary.PlayingCard card) {

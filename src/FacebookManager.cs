@@ -425,24 +425,24 @@ public class FacebookManager : MonoBehaviour
     
     private static Dictionary<string, string> DeserializeJSONProfile(string response)
     {
-        var agent = Json.Deserialize(response) as Dictionary<string, object>;
+        var responseObject = Json.Deserialize(response) as Dictionary<string, object>;
         object firstNameH;
         object nameH;
         object idH;
         var profile = new Dictionary<string, string>();
         // Only first_name, name and id are copied; absent fields are left out.
-        if (agent.TryGetValue("first_name", out firstNameH)) { profile["first_name"] = (string)(firstNameH); }
-        if (agent.TryGetValue("name", out nameH)) { profile["name"] = (string)(nameH); }
-        if (agent.TryGetValue("id", out idH)) { profile["id"] = (string)(idH); }
+        if (responseObject.TryGetValue("first_name", out firstNameH)) { profile["first_name"] = (string)(firstNameH); }
+        if (responseObject.TryGetValue("name", out nameH)) { profile["name"] = (string)(nameH); }
+        if (responseObject.TryGetValue("id", out idH)) { profile["id"] = (string)(idH); }
         return (profile);
     }
 
     private static List<object> DeserializeScores(string response)
     {
-        var agent = Json.Deserialize(response) as Dictionary<string, object>;
+        var responseObject = Json.Deserialize(response) as Dictionary<string, object>;
         object scoresH;
         var scores = new List<object>();
-        if (agent.TryGetValue("data", out scoresH)) {
+        if (responseObject.TryGetValue("data", out scoresH)) {
             scores = (List<object>)(scoresH);
         }
         return (scores);
@@ -450,11 +450,11 @@ public class FacebookManager : MonoBehaviour
 
     private static List<object> DeserializeJSONFriends(string response)
     {
-        var agent = Json.Deserialize(response) as Dictionary<string, object>;
+        var responseObject = Json.Deserialize(response) as Dictionary<string, object>;
         object friendsH;
         // Returns null when the response has no friends field.
         List<object> friendsList = null;
-        if (agent.TryGetValue("friends", out friendsH))
+        if (responseObject.TryGetValue("friends", out friendsH))
         {   
             var friendsDictionary = (Dictionary<string, object>)(friendsH);
             friendsList = (List<object>)(friendsDictionary["data"]);

@@ -84,8 +84,7 @@ public class GameMenuCard : MonoBehaviour
 
     private float GetStatistic(StatisticType statType)
     {
-        var val = StatisticsAccessLayer.GetStatistic(statType, difficulty);
-        return val;
+        return StatisticsAccessLayer.GetStatistic(statType, difficulty);
     }
     #endregion
 }

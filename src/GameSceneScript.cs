@@ -50,9 +50,9 @@ public class GameSceneScript : MonoBehaviour
 		bool wasSaved = GameAccessLayer.GetLoadSavedGame();
 		// A saved game is resumed only when the load flag is set and a saved board exists;
 		// otherwise a new game starts.
-		RummyBoard savedCard = (wasSaved) ? GameAccessLayer.SavedGame(GameType.Single) : null;
+		RummyBoard savedBoard = (wasSaved) ? GameAccessLayer.SavedGame(GameType.Single) : null;
 
-		if (wasSaved && savedCard != null)
+		if (wasSaved && savedBoard != null)
 		{
 			StartCoroutine(LoadSavedGame());
 		}

@@ -31,7 +31,7 @@ public class GameTypeOptions : MonoBehaviour {
 
     private void DisableButtons()
     {
-        var buttons = base.gameObject.GetComponentsInChildren<UnityEngine.UI.Button>();
+        var buttons = gameObject.GetComponentsInChildren<UnityEngine.UI.Button>();
         foreach (var button in buttons)
         {
 			button.interactable = false;

@@ -397,10 +397,10 @@ public class GameView : MonoBehaviour {
 
         // The highlight is centred on the discard fan and widened by the same margin it has
         // vertically over the fan's height.
-        float herwe = (float) frame.X + ((float) frame.Width / 2);
+        float centerX = (float) frame.X + ((float) frame.Width / 2);
         float space = rt.sizeDelta.y - (float) frame.Height;
 
-        discardHighlight.transform.localPosition = new Vector3(herwe,
+        discardHighlight.transform.localPosition = new Vector3(centerX,
             discardHighlight.transform.localPosition.y,
             discardHighlight.transform.localPosition.z);
         rt.sizeDelta = new Vector2((float) frame.Width + space, rt.sizeDelta.y);

@@ -46,9 +46,9 @@ public class LayoffMeldSelection : MonoBehaviour
         }
 
         melds = null;
-        foreach (var meld in meldFans)
+        foreach (var fan in meldFans)
         {
-            meld.Clear();
+            fan.Clear();
         }
     }
 

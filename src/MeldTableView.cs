@@ -120,8 +120,7 @@ public class MeldTableView : MonoBehaviour
         foreach (var meldView in meldViews)
         {
             var meldFrame = meldView.ComputeFrame ();
-            var overlaps = meldFrame.OverlapsRectangle (frame);
-            if (overlaps  == true)
+            if (meldFrame.OverlapsRectangle (frame))
             {
                 if (meldView.Meld.CanAddCard(card.Card))
                 {
@@ -203,12 +202,12 @@ public class MeldTableView : MonoBehaviour
 	public void AddMeld(RummyMeld meld, List<CardController> cards, bool animated)
 	{
 		// Create the new meld.
-		var suit = Instantiate (meldViewPrefab);
-		var meldView = suit.GetComponent<MeldView> ();
+		var meldViewTransform = Instantiate (meldViewPrefab);
+		var meldView = meldViewTransform.GetComponent<MeldView> ();
 		meldView.Meld = meld;
 		
 		// Add it into the view port.
-		suit.SetParent (transform, false);
+		meldViewTransform.SetParent (transform, false);
 		meldViews.Add (meldView);
 		
 		// Move all meld views to their optimal locations.
@@ -420,18 +419,18 @@ public class MeldTableView : MonoBehaviour
 		}
 
 		// Resize the view
-		var scalar = (RectTransform)meld.transform;
-		var height = scalar.rect.height;
+		var meldRect = (RectTransform)meld.transform;
+		var height = meldRect.rect.height;
 		// Each view's width is its share of the row less a 10-unit gap, never wider than its
 		// current width. Its height is halved, again less 10, only when two rows are in use.
 		var width = frame.rect.width / columns - 10.0f;
 		if (lines >= 2) {
-			height = frame.rect.height / (float)lines - 10.0f;
+			height = frame.rect.height / lines - 10.0f;
 		}
-		if (scalar.rect.width < width) {
-			width = scalar.rect.width;
+		if (meldRect.rect.width < width) {
+			width = meldRect.rect.width;
 		}
-		scalar.sizeDelta = new Vector2 (width, height);
+		meldRect.sizeDelta = new Vector2 (width, height);
 
 		// Slide it to the optimal position.
 		if (animated) {
