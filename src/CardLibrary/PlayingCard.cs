@@ -218,7 +218,7 @@ namespace CardLibrary {
 		public string ToShortString () {
 			string rankString = this.rank.ToString();
 			// Jokers keep their numeric rank with a J suffix, e.g. rank 0 prints as 0J.
-			string rankChar = "J";
+			string suitChar = "J";
 			string wildChar = string.Empty;
 
 			if (this.suit != PlayingCardSuit.Jokers) {
@@ -233,13 +233,13 @@ namespace CardLibrary {
 				}
 
 				if (suit == PlayingCardSuit.Clubs) {
-					rankChar = "C";
+					suitChar = "C";
 				} else if (suit == PlayingCardSuit.Diamonds) {
-					rankChar = "D";
+					suitChar = "D";
 				} else if (suit == PlayingCardSuit.Hearts) {
-					rankChar = "H";
+					suitChar = "H";
 				} else if (suit == PlayingCardSuit.Spades) {
-					rankChar = "S";
+					suitChar = "S";
 				}
 			}
 
@@ -248,7 +248,7 @@ namespace CardLibrary {
 			if (type == CardType.Wild) {
 				wildChar = string.Format ("({0})", PreviousState().ToShortString());
 			}
-			return string.Format("{0}{1}{2}", rankString, rankChar, wildChar);
+			return string.Format("{0}{1}{2}", rankString, suitChar, wildChar);
 		}
 	}
 }

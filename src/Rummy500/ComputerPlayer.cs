@@ -283,7 +283,7 @@ namespace Rummy500
 
 			// Jokers in the chosen meld are mapped to concrete cards before the move is returned.
 			if (bestMove.Meld.UnmappedJokers.Count > 0) {
-				ComputerJokerMapping(bestMove);
+				ComputeJokerMapping(bestMove);
 			}
 
 			return bestMove;
@@ -348,7 +348,7 @@ namespace Rummy500
 		/// cards free for play. A lay-off is mapped against a copy of the target meld joined with
 		/// the new cards, so the mapping fits the combined meld.
 		/// </summary>
-		private void ComputerJokerMapping(MeldMove move) {
+		private void ComputeJokerMapping(MeldMove move) {
 			Rummy500.Difficulty difficulty = board.Config.Difficulty;
 
 			if (move.Meld.Type == MeldType.Layoff) {
@@ -368,16 +368,16 @@ namespace Rummy500
 						PlayingCard mapCard = null;
 						
 						if (difficulty >= Rummy500.Difficulty.Hard) {
-							List<PlayingCard> knownCards = new List<PlayingCard>();
+							List<PlayingCard> unseenMappings = new List<PlayingCard>();
 							
 							foreach (PlayingCard card in mappings) {
 								if (board.KnownCards.CardsLeft.ContainsCard(card)) {
-									knownCards.Add(card);
+									unseenMappings.Add(card);
 								}
 							}
 							
-							if (knownCards.Count > 0) {
-								mapCard = knownCards[random.Next() % knownCards.Count];
+							if (unseenMappings.Count > 0) {
+								mapCard = unseenMappings[random.Next() % unseenMappings.Count];
 							}
 							else {
 								mapCard = mappings[random.Next() % mappings.Count];
@@ -399,16 +399,16 @@ namespace Rummy500
 					PlayingCard mapCard = null;
 					
 					if (difficulty >= Rummy500.Difficulty.Hard) {
-						List<PlayingCard> knownCards = new List<PlayingCard>();
+						List<PlayingCard> unseenMappings = new List<PlayingCard>();
 						
 						foreach (PlayingCard card in mappings) {
 							if (board.KnownCards.CardsLeft.ContainsCard(card)) {
-								knownCards.Add(card);
+								unseenMappings.Add(card);
 							}
 						}
 						
-						if (knownCards.Count > 0) {
-							mapCard = knownCards[random.Next() % knownCards.Count];
+						if (unseenMappings.Count > 0) {
+							mapCard = unseenMappings[random.Next() % unseenMappings.Count];
 						}
 						else {
 							mapCard = mappings[random.Next() % mappings.Count];
@@ -534,11 +534,11 @@ namespace Rummy500
 			} else if (move.Meld.Type == MeldType.Series) {
 				int lowRank = move.Meld.LowRank;
 				int highRank = move.Meld.HighRank;
-				int lowJokers = 0;
+				int jokerCount = 0;
 				
 				foreach (PlayingCard card in move.Meld) {
 					if (card.Type == CardType.Commited || card.Type == CardType.Wild || card.Suit == PlayingCardSuit.Jokers) {
-						lowJokers++;
+						jokerCount++;
 						
 						// On Hard and up, a joker on either end of a run is rejected, since it
 						// would let the run be extended.
@@ -555,7 +555,7 @@ namespace Rummy500
 				
 				bonus += 5 * move.Meld.Count;
 				
-				if (lowJokers == 2 && difficulty != Rummy500.Difficulty.Easy) {
+				if (jokerCount == 2 && difficulty != Rummy500.Difficulty.Easy) {
 					bonus -= 40;
 				}
 
@@ -709,7 +709,7 @@ namespace Rummy500
 		}
 
 		/// <summary>
-		/// Lower scores are discarded first. score holds the card's own value, and multiplier2
+		/// Lower scores are discarded first. score holds the card's own value, and keepValue
 		/// holds the value of keeping it, which is scaled by multiplier.
 		/// </summary>
 		private int ScoreDiscard(PlayingCard card, RummyBoard forBoard) {
@@ -717,7 +717,7 @@ namespace Rummy500
 			CardCollection hand = forBoard.PlayerHands[(int)forBoard.CurrentPlayer];
 			int score = 0;
 			int multiplier = 1;
-			int multiplier2 = 0;
+			int keepValue = 0;
 			
 			if (card.Suit == PlayingCardSuit.Jokers) {
 				score = 1000; // Never discard the Jokers
@@ -791,17 +791,17 @@ namespace Rummy500
 						if (testcard.Rank == card.Rank) {
 							// Never true inside this block, because Easy is excluded above.
 							if (difficulty == Rummy500.Difficulty.Easy)
-								multiplier2 += 12;
+								keepValue += 12;
 							else {
 								cardsLeft = forBoard.KnownCards.CardsLeftForRank(card.Rank, hand);
-								multiplier2 += (12 * cardsLeft + 5 * jokersLeft);
+								keepValue += (12 * cardsLeft + 5 * jokersLeft);
 							}
 						} else if (testcard.Suit == card.Suit) {
 							int distance = Math.Abs(testcard.Rank - card.Rank);
 							
 							if (distance == 1) {
 								if (difficulty == Rummy500.Difficulty.Easy)
-									multiplier2 += 10;
+									keepValue += 10;
 								else {
 									cardsLeft = 0;
 									
@@ -828,40 +828,40 @@ namespace Rummy500
 										}
 									}
 
-									multiplier2 += 10 * cardsLeft;
+									keepValue += 10 * cardsLeft;
 								}
 							} else if (distance == 2 && difficulty >= Rummy500.Difficulty.Hard) {
 								// A gap of two is worth the count of unseen middle cards. Example:
 								// 5 and 7 look up the 6.
 								cardsLeft = forBoard.KnownCards.CardsLeftForSuit((testcard.Rank + card.Rank) / 2, testcard.Suit, hand);
 								
-								multiplier2 += 8 * cardsLeft;
+								keepValue += 8 * cardsLeft;
 							} else {
 								// Ace and king wrap round: ace with king or queen counts the
 								// unseen queen or king that would join them.
 								if (testcard.Rank == 1) {
 									if (difficulty == Rummy500.Difficulty.Easy) {
 										if (card.Rank == 13) {
-											multiplier2 += 10;
+											keepValue += 10;
 										}
 									} else if (card.Rank == 13) {
-										multiplier2 += 10 * forBoard.KnownCards.CardsLeftForSuit(12, testcard.Suit, hand);
+										keepValue += 10 * forBoard.KnownCards.CardsLeftForSuit(12, testcard.Suit, hand);
 									} else if (card.Rank == 12) {
-										multiplier2 += 8 * forBoard.KnownCards.CardsLeftForSuit(13, testcard.Suit, hand);
+										keepValue += 8 * forBoard.KnownCards.CardsLeftForSuit(13, testcard.Suit, hand);
 									}
 								}
 								else if (card.Rank == 1) {
 									if (difficulty == Rummy500.Difficulty.Easy) {
 										// Never true, since card.Rank is 1 inside this branch.
 										if (card.Rank == 13) {
-											multiplier2 += 10;
+											keepValue += 10;
 										}
 									}
 									else if (testcard.Rank == 13) {
-										multiplier2 += 10 * forBoard.KnownCards.CardsLeftForSuit(12, testcard.Suit, hand);
+										keepValue += 10 * forBoard.KnownCards.CardsLeftForSuit(12, testcard.Suit, hand);
 									}
 									else if (testcard.Rank == 12) {
-										multiplier2 += 8 * forBoard.KnownCards.CardsLeftForSuit(13, testcard.Suit, hand);
+										keepValue += 8 * forBoard.KnownCards.CardsLeftForSuit(13, testcard.Suit, hand);
 									}
 								}
 							}
@@ -876,13 +876,13 @@ namespace Rummy500
 							int highRank = existing.HighRank;
 							
 							if (card.Rank == lowRank - 2) {
-								multiplier2 += 9 * forBoard.KnownCards.CardsLeftForSuit(lowRank - 1, card.Suit, hand);
+								keepValue += 9 * forBoard.KnownCards.CardsLeftForSuit(lowRank - 1, card.Suit, hand);
 							}
 							else if (card.Rank == highRank + 2) {
-								multiplier2 += 9 * forBoard.KnownCards.CardsLeftForSuit(highRank + 1, card.Suit, hand);
+								keepValue += 9 * forBoard.KnownCards.CardsLeftForSuit(highRank + 1, card.Suit, hand);
 							}
 							else if (card.Rank == 1 && highRank == 12) {
-								multiplier2 += 9 * forBoard.KnownCards.CardsLeftForSuit(13, card.Suit, hand);
+								keepValue += 9 * forBoard.KnownCards.CardsLeftForSuit(13, card.Suit, hand);
 							}
 						}
 					}
@@ -895,21 +895,21 @@ namespace Rummy500
 
 					simboard.DiscardPile.AppendCard(card);
 
-					PlayerId currentPlayer = PlayerId.One;
+					PlayerId opponent = PlayerId.One;
 					
 					if (forBoard.CurrentPlayer == PlayerId.One) {
-						currentPlayer = PlayerId.Two;
+						opponent = PlayerId.Two;
 					}
 					
-					simboard.CurrentPlayer = currentPlayer;
-					simboard.PlayerHands[(int)currentPlayer] = new RummyHand(forBoard.KnownCards.PlayerHands[(int)currentPlayer]);
+					simboard.CurrentPlayer = opponent;
+					simboard.PlayerHands[(int)opponent] = new RummyHand(forBoard.KnownCards.PlayerHands[(int)opponent]);
 					
 					List<DrawMove> moves = simboard.GetPossibleDrawMoves();
 					
 					foreach (DrawMove move in moves) {
 						if (move.DrawType == DrawType.MeldDiscard) {
 							if (object.ReferenceEquals(move.Card, card) || move.HandCards.ContainsCard(card)) {
-								multiplier2 += 100;
+								keepValue += 100;
 							}
 						}
 					}
@@ -926,7 +926,7 @@ namespace Rummy500
 							
 							if (discard.Rank == card.Rank) {
 								int cardsLeft = forBoard.KnownCards.CardsLeftForRank(card.Rank, hand);
-								multiplier2 += 6 * cardsLeft;
+								keepValue += 6 * cardsLeft;
 							} else if (discard.Suit == card.Suit && difficulty == Rummy500.Difficulty.Expert) {
 								int distance = Math.Abs(discard.Rank - card.Rank);
 								
@@ -956,26 +956,26 @@ namespace Rummy500
 										}
 									}
 									
-									multiplier2 += 4 * cardsLeft;
+									keepValue += 4 * cardsLeft;
 								}
 								else if (distance == 2) {
 									int cardsLeft = forBoard.KnownCards.CardsLeftForSuit((discard.Rank + card.Rank) / 2, discard.Suit, hand);
 									
-									multiplier2 += 7 * 2 * cardsLeft;
+									keepValue += 7 * 2 * cardsLeft;
 								}
 								else {
 									if (discard.Rank == 1) {
 										if (card.Rank == 13) {
-											multiplier2 += 4 * forBoard.KnownCards.CardsLeftForSuit(12, discard.Suit, hand);
+											keepValue += 4 * forBoard.KnownCards.CardsLeftForSuit(12, discard.Suit, hand);
 										} else if (card.Rank == 12) {
-											multiplier2 += 2 * forBoard.KnownCards.CardsLeftForSuit(13, discard.Suit, hand);
+											keepValue += 2 * forBoard.KnownCards.CardsLeftForSuit(13, discard.Suit, hand);
 										}
 									}
 									else if (card.Rank == 1) {
 										if (discard.Rank == 13) {
-											multiplier2 += 4 * forBoard.KnownCards.CardsLeftForSuit(12, discard.Suit, hand);
+											keepValue += 4 * forBoard.KnownCards.CardsLeftForSuit(12, discard.Suit, hand);
 										} else if (discard.Rank == 12) {
-											multiplier2 += 2 * forBoard.KnownCards.CardsLeftForSuit(13, discard.Suit, hand);
+											keepValue += 2 * forBoard.KnownCards.CardsLeftForSuit(13, discard.Suit, hand);
 										}
 									}
 								}
@@ -985,7 +985,7 @@ namespace Rummy500
 				}
 			}
 			
-			return score + (multiplier2 * multiplier);
+			return score + (keepValue * multiplier);
 		}
 	}
 }

@@ -825,9 +825,9 @@ namespace Rummy500
 
         public void MoveCardToIndex(PlayerId player, PlayingCard card, int index)
         {
-            int c = playerHands[(int)player].IndexOfCard(card);
+            int currentIndex = playerHands[(int)player].IndexOfCard(card);
 
-            if (c != index)
+            if (currentIndex != index)
             {
                 // Any manual move turns off automatic sorting until the hand is sorted again.
                 playerSort = true;

@@ -332,7 +332,7 @@ namespace Rummy500 {
 									}
 								}
 								
-								// Now add meld2 to new melds list
+								// Now add otherMelds to new melds list
 								foreach (RummyMeld tmpMeld in otherMelds) {
 									newMelds.Add (tmpMeld);
 								}
@@ -424,8 +424,8 @@ namespace Rummy500 {
 			newMeld.AppendCard (newCard);
 			
 			// Now add the card after the middle
-			PlayingCard currHand = playerHand.GetCardAtIndex (i);
-			newMeld.AppendCard (currHand);
+			PlayingCard closingCard = playerHand.GetCardAtIndex (i);
+			newMeld.AppendCard (closingCard);
 			
 			// The walk backwards starts just before the series start (i-seriesLen) and only takes
 			// same-suit cards the meld accepts. The walk forwards starts at index i.

@@ -221,7 +221,7 @@ namespace Rummy500
     /// </summary>
     int CompareRummyMeld(PlayingCard a, PlayingCard b)
     {
-      int num = 0;
+      int result = 0;
       if((a.Rank == 1 ||b.Rank == 1) && a.Suit == b.Suit)
       {
         //Check if Ace and either 2 or King exist
@@ -236,7 +236,7 @@ namespace Rummy500
             king13CardExists = true;
         }
         if(ace2CardExists || !king13CardExists)
-          num = PlayingCard.CompareCardsRankSuit(a, b);
+          result = PlayingCard.CompareCardsRankSuit(a, b);
         else
         {
           int rank_a = a.Rank;
@@ -246,13 +246,13 @@ namespace Rummy500
           if(rank_b == 1)
             rank_b = 14;
           
-          num = PlayingCard.CompareRank(rank_a, rank_b);
+          result = PlayingCard.CompareRank(rank_a, rank_b);
         }
       }
       else
-        num = PlayingCard.CompareCardsRankSuit(a, b);
+        result = PlayingCard.CompareCardsRankSuit(a, b);
       
-      return num;
+      return result;
     }
     
     public void SortMeld()
@@ -569,14 +569,14 @@ namespace Rummy500
         
         // This flag is true when a gap is still open. Leftover jokers extend an end only if no
         // gaps remain.
-        bool jokersMapped = false;
+        bool gapOpen = false;
         for(int i = leftSide; i < rightSide; i++) 
         {
           if(!ranks[i])
-            jokersMapped = true;
+            gapOpen = true;
         }
         
-        if(unmappedJokers.Count > 0 && !jokersMapped)
+        if(unmappedJokers.Count > 0 && !gapOpen)
         {
           // With the ace at the low end, leftover jokers extend the run upward from the highest
           // rank.
@@ -598,7 +598,7 @@ namespace Rummy500
           }
           else if(rightSide == 13 && aceExist)
           {
-            if(!jokersMapped)
+            if(!gapOpen)
             {
               while(unmappedJokers.Count > 0)
               {
@@ -764,7 +764,7 @@ namespace Rummy500
           int highRank = 0;
           // This is set when the series holds an ace. It is cleared if a 2 follows, which means
           // the ace sits at the low end.
-          bool polarity = false;
+          bool unlinkedAce = false;
           foreach(PlayingCard card in Cards)
           {
             if(card.Suit != seriesSuit && card.Suit != PlayingCardSuit.Jokers)
@@ -774,7 +774,7 @@ namespace Rummy500
             else if(card.Suit == seriesSuit)
             {
               if(card.Rank == 1)
-                polarity = true;
+                unlinkedAce = true;
               else
               {
                 if(lowRank == 0 || card.Rank < lowRank)              
@@ -786,8 +786,8 @@ namespace Rummy500
                 if(currentRank == 0 || card.Rank == currentRank + 1)
                 {              
                   currentRank = card.Rank;
-                  if(card.Rank == 2 && polarity)
-                    polarity = false;
+                  if(card.Rank == 2 && unlinkedAce)
+                    unlinkedAce = false;
                 }
                 else
                 {
@@ -810,7 +810,7 @@ namespace Rummy500
           
           // An ace not joined to a 2 must be reachable from the low end or from the king end using
           // the remaining jokers.
-          if(polarity && (lowRank - 2) > jokerCount && (13 - highRank) > jokerCount)
+          if(unlinkedAce && (lowRank - 2) > jokerCount && (13 - highRank) > jokerCount)
             isValid = false;
         }
         else if(type == MeldType.Rank)
