@@ -18,9 +18,9 @@ public static class Program
 
 	public static int Main(string[] args)
 	{
-		int seed = Array.IndexOf(args, "--seed");
-		if (seed >= 0) {
-			UnityEngine.Random.InitState(int.Parse(args[seed + 1]));
+		int seedArg = Array.IndexOf(args, "--seed");
+		if (seedArg >= 0) {
+			UnityEngine.Random.InitState(int.Parse(args[seedArg + 1]));
 		}
 		Scenes.Register();
 		Application.LoadLevel("LoadingScene");

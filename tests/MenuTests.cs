@@ -12,14 +12,14 @@ using Xunit;
 /// </summary>
 public class MenuTests
 {
-	const string Dictionary = "System.Collections.Generic.Dictionary`2[[System.String, System.Private.CoreLib],[System.Object, System.Private.CoreLib]], System.Private.CoreLib";
+	const string DictionaryTypeName = "System.Collections.Generic.Dictionary`2[[System.String, System.Private.CoreLib],[System.Object, System.Private.CoreLib]], System.Private.CoreLib";
 
 	/// <summary>
 	/// PlayerPrefs holding only StorageManager's app state with these statistics (name, value, …).
 	/// </summary>
 	static void SaveStatistics(Session s, params string[] pairs)
 	{
-		var stats = new Dictionary<string, string> { ["$type"] = Dictionary };
+		var stats = new Dictionary<string, string> { ["$type"] = DictionaryTypeName };
 		for (int i = 0; i < pairs.Length; i += 2) {
 			stats["StatisticType." + pairs[i]] = pairs[i + 1];
 		}
