@@ -417,11 +417,6 @@ namespace UnityEngine
 			localRotation = localRotation * Quaternion.Euler(xAngle, yAngle, zAngle);
 		}
 
-		public void SetParent(Transform p)
-		{
-			SetParent(p, true);
-		}
-
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
 			Vector3 world = position;

@@ -167,9 +167,7 @@ namespace UnityEngine
 	/// </summary>
 	public class WWW
 	{
-		public readonly string url;
-
-		public WWW(string url) { this.url = url; }
+		public WWW(string url) { }
 
 		public Texture2D texture { get { return new Texture2D(128, 128) { name = "Picture" }; } }
 	}
